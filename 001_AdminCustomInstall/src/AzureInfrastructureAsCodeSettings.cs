@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using SyleLioClassLib;
+using SurePassClassLib;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -555,9 +555,9 @@ namespace AdminCustomInstall
 
             // The random values are generated before the SQL names. SqlServerEndpoint must be set
             // before the key vault and resource group names are derived from it.
-            KeyVaultKey = HttpUtility.JavaScriptStringEncode(Crypto.RandomNumbers.GenRandomValue(32));
-            KeyVaultIv = HttpUtility.JavaScriptStringEncode(Crypto.RandomNumbers.GenRandomValue(16));
-            KeyVaultSalt = HttpUtility.JavaScriptStringEncode(Crypto.RandomNumbers.GenRandomValue(8));
+            KeyVaultKey = HttpUtility.JavaScriptStringEncode(SurePassClassLib.Crypto.RandomNumbers.GenRandomValue(32));
+            KeyVaultIv = HttpUtility.JavaScriptStringEncode(SurePassClassLib.Crypto.RandomNumbers.GenRandomValue(16));
+            KeyVaultSalt = HttpUtility.JavaScriptStringEncode(SurePassClassLib.Crypto.RandomNumbers.GenRandomValue(8));
             // This uses CommonRegionShort, but parsing the endpoint later treats the segment
             // before the first '.' as the region. The resource names therefore carry the short
             // region code.
@@ -565,9 +565,9 @@ namespace AdminCustomInstall
             // The database and login names get IdentifierExtraLength (15) generated characters,
             // with false passed for the second argument. The user password is PasswordLength (30)
             // long, and null is turned into "", which then fails IsSqlAdministratorInitialized.
-            SqlDatabaseName = HttpUtility.JavaScriptStringEncode("sqldb-mfa-prod_" + Util.GenerateStrongPassword(IdentifierExtraLength, false));
-            SqlUser= HttpUtility.JavaScriptStringEncode("mfa-prod_login_" + Util.GenerateStrongPassword(IdentifierExtraLength, false));
-            SqlUserPassword= HttpUtility.JavaScriptStringEncode(Util.GenerateStrongPassword(PasswordLength, true)??"");
+            SqlDatabaseName = HttpUtility.JavaScriptStringEncode("sqldb-mfa-prod_" + SurePassClassLib.Util.GenerateStrongPassword(IdentifierExtraLength, false));
+            SqlUser= HttpUtility.JavaScriptStringEncode("mfa-prod_login_" + SurePassClassLib.Util.GenerateStrongPassword(IdentifierExtraLength, false));
+            SqlUserPassword= HttpUtility.JavaScriptStringEncode(SurePassClassLib.Util.GenerateStrongPassword(PasswordLength, true)??"");
             // The Api values are set only after the Mfa values succeed.
             var  setSettingsOk=SetKeyVaultValues(KeyVaultType.Mfa);
             if(setSettingsOk)

@@ -13,7 +13,6 @@ using System.Reflection;
 using System.Runtime;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
-using AdminCustomInstall.Config;
 using System.Security.Cryptography;
 using System.Windows.Forms;
 using Newtonsoft.Json;

@@ -10,9 +10,11 @@ internal class AzureMetadataService
 
         try
         {
-            // Queries the fixed link-local instance metadata endpoint. The request needs the
-            // "Metadata: true" header and gives up after 5000 ms.
-            HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://169.254.169.254/metadata/instance?api-version=2021-02-01");
+            // Queries the instance metadata endpoint, the link-local address unless
+            // AZURE_METADATA_URL names another. The request needs the "Metadata: true" header and
+            // gives up after 5000 ms.
+            string address = System.Environment.GetEnvironmentVariable("AZURE_METADATA_URL") ?? "http://169.254.169.254";
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(address + "/metadata/instance?api-version=2021-02-01");
             req.Method = "GET";
             req.Timeout = 5000;
             req.Headers.Add("Metadata", "true");

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.DirectoryServices;
 using System.Windows.Forms;
-using AdminCustomInstall.Properties;
 using System.Text;
 using System.Collections.Specialized;
 

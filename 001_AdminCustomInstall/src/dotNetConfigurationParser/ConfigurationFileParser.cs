@@ -1,7 +1,6 @@
 using System.Configuration;
 using Newtonsoft.Json;
 using SurePassClassLib.Configuration;
-using SurePassClassLib.Encryption;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Principal;
