@@ -20,5 +20,20 @@ namespace AdminCustomInstall.Tests
             Assert.Equal(DialogResult.Cancel, main.DialogResult);
             Assert.False(main.Visible);
         }
+
+        [Fact]
+        public void NextWithTheServerEmptiedStaysOnThePage()
+        {
+            using var main = new FrmMain(null);
+            main.Show();
+            Application.DoEvents();
+            main.Controls.Find("comboBoxSqlServer", true)[0].Text = "";
+
+            ((Button)main.NavigateNext).PerformClick();
+
+            Assert.Equal("Please enter a SQL Server..", main.Controls.Find("textBoxMsg", true)[0].Text);
+            Assert.True(main.Controls.Find("textBoxNewDatabaseName", true)[0].Visible);
+            main.Close();
+        }
     }
 }

@@ -132,7 +132,6 @@ namespace AdminCustomInstall.WizardPages
         {
             if (!CheckControls())
             {
-                Util.SetMessageBoxError(textBoxMsg, "Please enter a Username & Password.");
                 return false;
             }
 
