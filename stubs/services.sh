@@ -24,11 +24,35 @@ export PATH="$ROOT/stubs/bin:$PATH"
 # The instance-metadata service: nothing answers on this port until the Azure stand-in starts.
 export AZURE_METADATA_URL=http://127.0.0.1:9
 
+# The SQL Server stand-in's admin login, and the database and login it starts with (the tests drop them).
+export SQLSERVER_ADMIN=sa SQLSERVER_ADMIN_PASSWORD='Adm1n!Stand-in'
+SQLSERVER_DATABASES=("Sales']DB")
+SQLSERVER_LOGINS=("Sp'User]1")
+
 STARTED_PIDS=()
 stop_services() {
     for pid in "${STARTED_PIDS[@]}"; do kill "$pid" 2>/dev/null || true; done
 }
 
+# Waits until something listens on the TCP port, for at most 30 seconds.
+wait_for_port() {
+    for _ in $(seq 60); do
+        (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0
+        sleep 0.5
+    done
+    echo "nothing listens on port $1" >&2
+    return 1
+}
+
+# Starts each stand-in whose port is free; one already running is left as it is.
 start_services() {
-    :
+    if ! (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; then
+        local seeds=()
+        for name in "${SQLSERVER_DATABASES[@]}"; do seeds+=(--database "$name"); done
+        for name in "${SQLSERVER_LOGINS[@]}"; do seeds+=(--login "$name"); done
+        dotnet "$ROOT/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll" --admin "$SQLSERVER_ADMIN" \
+            --password "$SQLSERVER_ADMIN_PASSWORD" "${seeds[@]}" >"$RUN_DIR/sqlserver.log" 2>&1 &
+        STARTED_PIDS+=($!)
+        wait_for_port 1433
+    fi
 }
