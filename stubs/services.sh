@@ -29,6 +29,12 @@ export SQLSERVER_ADMIN=sa SQLSERVER_ADMIN_PASSWORD='Adm1n!Stand-in'
 SQLSERVER_DATABASES=("Sales']DB")
 SQLSERVER_LOGINS=("Sp'User]1")
 
+# The Azure stand-in's service principal and managed-identity header.
+export AZURE_STANDIN_TENANT_ID=72f988bf-0000-4000-8000-000000000001
+export AZURE_STANDIN_CLIENT_ID=4c6f1b1e-0000-4000-8000-000000000002
+export AZURE_STANDIN_CLIENT_SECRET=stand-in-client-secret
+AZURE_IDENTITY_HEADER=stand-in-identity-header
+
 STARTED_PIDS=()
 stop_services() {
     for pid in "${STARTED_PIDS[@]}"; do kill "$pid" 2>/dev/null || true; done
@@ -55,4 +61,16 @@ start_services() {
         STARTED_PIDS+=($!)
         wait_for_port 1433
     fi
+    if ! (exec 3<>/dev/tcp/127.0.0.1/40080) 2>/dev/null; then
+        dotnet "$ROOT/stubs/Azure/bin/Debug/net10.0/Azure.dll" --ca-dir "$RUN_DIR/azure-ca" \
+            --metadata "$ROOT/stubs/Azure/instance-metadata.json" --identity-header "$AZURE_IDENTITY_HEADER" \
+            --tenant "$AZURE_STANDIN_TENANT_ID" --client-id "$AZURE_STANDIN_CLIENT_ID" \
+            --client-secret "$AZURE_STANDIN_CLIENT_SECRET" >"$RUN_DIR/azure.log" 2>&1 &
+        STARTED_PIDS+=($!)
+        wait_for_port 40080
+    fi
+    cert-sync --user "$RUN_DIR/azure-ca/ca.crt" >/dev/null
+    export AZURE_METADATA_URL=http://127.0.0.1:40080
+    export IDENTITY_ENDPOINT=http://127.0.0.1:40080/msi/token IDENTITY_HEADER="$AZURE_IDENTITY_HEADER"
+    export HTTPS_PROXY=http://127.0.0.1:43128 NO_PROXY=127.0.0.1,localhost
 }

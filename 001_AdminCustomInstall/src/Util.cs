@@ -408,6 +408,7 @@ namespace AdminCustomInstall {
 
                 if (textBox != null)
                     textBox.Text = "Web page: " + url + " opened in your browser. ";
+                return true;
             } catch (Exception e) {
                 if (textBox != null)
                     textBox.Text = "Error opening web page: " + url + ". " + e.Message;

@@ -14,7 +14,7 @@ namespace AdminCustomInstall.Tests
         private static readonly string Admin = Environment.GetEnvironmentVariable("SQLSERVER_ADMIN");
         private static readonly string AdminPassword = Environment.GetEnvironmentVariable("SQLSERVER_ADMIN_PASSWORD");
 
-        private static FrmMain OpenWizard(string server = "127.0.0.1", string password = null)
+        internal static FrmMain OpenWizard(string server = "127.0.0.1", string password = null)
         {
             var main = new FrmMain(null);
             main.Show();
