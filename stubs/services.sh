@@ -9,9 +9,12 @@ install_packages() {
     command -v mono >/dev/null || missing+=(mono-complete)
     command -v xvfb-run >/dev/null || missing+=(xvfb)
     command -v xauth >/dev/null || missing+=(xauth)
+    command -v slapd >/dev/null || [ -x /usr/sbin/slapd ] || missing+=(slapd ldap-utils)
     if [ ${#missing[@]} -gt 0 ]; then
         apt-get update -qq
         DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}" >/dev/null
+        # Debian starts its own slapd on port 389; the directory stand-in needs that port.
+        service slapd stop >/dev/null 2>&1 || true
     fi
 }
 
@@ -68,6 +71,15 @@ start_services() {
             --client-secret "$AZURE_STANDIN_CLIENT_SECRET" >"$RUN_DIR/azure.log" 2>&1 &
         STARTED_PIDS+=($!)
         wait_for_port 40080
+    fi
+    if ! (exec 3<>/dev/tcp/127.0.0.1/389) 2>/dev/null; then
+        local ldap="$RUN_DIR/ldap"
+        rm -rf "$ldap" && mkdir -p "$ldap/db"
+        sed -e "s#@LDAP_DIR@#$ROOT/stubs/ldap#" -e "s#@RUN_DIR@#$ldap#" "$ROOT/stubs/ldap/slapd.conf" >"$ldap/slapd.conf"
+        /usr/sbin/slapadd -q -f "$ldap/slapd.conf" -l "$ROOT/stubs/ldap/directory.ldif"
+        /usr/sbin/slapd -d 0 -f "$ldap/slapd.conf" -h ldap://127.0.0.1:389/ >"$ldap/slapd.log" 2>&1 &
+        STARTED_PIDS+=($!)
+        wait_for_port 389
     fi
     cert-sync --user "$RUN_DIR/azure-ca/ca.crt" >/dev/null
     export AZURE_METADATA_URL=http://127.0.0.1:40080

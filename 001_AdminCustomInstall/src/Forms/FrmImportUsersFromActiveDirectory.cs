@@ -174,7 +174,8 @@ namespace AdminCustomInstall.Forms
             }
 
             Ds.Tables.Add(Dt);
-            buttonCheckboxListToggle.Enabled = false;
+            buttonCheckboxListToggle.Enabled = true;
+            buttonSave.Enabled = true;
             checkedListBoxImportUsers.DisplayMember = "display";
             checkedListBoxImportUsers.ValueMember = "username";
             checkedListBoxImportUsers.DataSource = Ds.Tables[0];
@@ -215,13 +216,14 @@ namespace AdminCustomInstall.Forms
             }
             
             // This raises comboBoxGroups_SelectedIndexChanged, which runs another search for the
-            // first group.
-            comboBoxGroups.SelectedIndex = 0;
+            // group worked out above.
+            comboBoxGroups.SelectedIndex = allDomainUsersItemIndex;
         }
          private void FrmImportUsersFromActiveDirectory_Load(object sender, EventArgs e)
         {
            
             buttonCheckboxListToggle.Text = SelectAllUsers;
+            buttonPreviewUsers.Enabled = true;
 
              comboBoxFilter.Items.Add(AllUsers);
              comboBoxFilter.Items.Add(AllDomainUsers);
@@ -232,7 +234,10 @@ namespace AdminCustomInstall.Forms
 
             string msg; ;
             StringCollection groupNames = ActiveDirectoryHelper.GetAdGroups(textBoxADEndpoint.Text, "", out msg);
-            LoadAllGroups(groupNames);
+            if (groupNames == null)
+                textBoxMsg.Text = msg;
+            else
+                LoadAllGroups(groupNames);
         }
 
         private void SetAllCheckboxItems(bool checkItem)
