@@ -84,7 +84,7 @@ namespace AdminCustomInstall
                                     if (item["secretValue"] == null) continue;
                                     KeyVaultIv = item["secretValue"].ToString();
                                     break;
-                                case "AppSettings--SyleLioLocal--Key":
+                                case "AppSettings--KeyManagement--SyleLioLocal--Key":
                                     if (item["secretValue"] == null) continue;
                                     KeyVaultKey = item["secretValue"].ToString();
                                     break;

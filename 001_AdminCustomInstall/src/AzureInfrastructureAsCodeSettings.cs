@@ -307,11 +307,7 @@ namespace AdminCustomInstall
                 {
                     updateOk = false;
                 }
-                // This one file is resolved against the config root, while the others are resolved
-                // against the distribution root. Because UpdateScriptFile combines the path with
-                // the distribution root again, the read and the write land on the same file only
-                // if the path is rooted.
-                scriptFile = GetShellScriptConfigRootPath(@"key-vault\kv-cert-load-config.sh");
+                scriptFile = GetShellScriptDistributionPath(@"key-vault\kv-cert-load-config.sh");
 
                 if (!UpdateScriptFile(scriptFile))
                 {
