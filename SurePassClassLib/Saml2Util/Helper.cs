@@ -1,7 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
+using System.IO;
+using System.Linq;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 
 namespace SurePassClassLib.Saml2Util
 {
@@ -9,31 +17,40 @@ namespace SurePassClassLib.Saml2Util
     {
         /// <summary>
         /// A self-signed server certificate for the common name and alternative DNS names, valid
-        /// for the given years, exported as PFX under the password. Null with a trace on failure.
+        /// for the given years, exported as PFX under the password with the friendly name on its
+        /// key. Null with a trace on failure. Built with BouncyCastle, which also runs under Mono.
         /// </summary>
         public static byte[] BuildSelfSignedServerSaml2Pfx(string org, string commonName, string friendlyName,
             List<string> altSubjectName, string password, int years, out string trace)
         {
             try
             {
-                using (RSA rsa = RSA.Create(2048))
-                {
-                    var request = new CertificateRequest(new X500DistinguishedName($"CN={commonName}, O={org}"),
-                        rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                    var altNames = new SubjectAlternativeNameBuilder();
-                    foreach (string name in altSubjectName ?? new List<string>())
-                        altNames.AddDnsName(name);
-                    request.CertificateExtensions.Add(altNames.Build());
-                    request.CertificateExtensions.Add(new X509KeyUsageExtension(
-                        X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.KeyEncipherment, false));
+                var random = new SecureRandom();
+                var keyGenerator = new RsaKeyPairGenerator();
+                keyGenerator.Init(new KeyGenerationParameters(random, 2048));
+                AsymmetricCipherKeyPair keys = keyGenerator.GenerateKeyPair();
 
-                    DateTimeOffset now = DateTimeOffset.UtcNow;
-                    using (X509Certificate2 cert = request.CreateSelfSigned(now.AddMinutes(-5), now.AddYears(years)))
-                    {
-                        cert.FriendlyName = friendlyName;
-                        trace = $"Certificate {commonName} created.";
-                        return cert.Export(X509ContentType.Pfx, password);
-                    }
+                var subject = new X509Name($"O={org}, CN={commonName}");
+                var generator = new X509V3CertificateGenerator();
+                generator.SetSerialNumber(new BigInteger(63, random).Add(BigInteger.One));
+                generator.SetIssuerDN(subject);
+                generator.SetSubjectDN(subject);
+                DateTime now = DateTime.UtcNow;
+                generator.SetNotBefore(now.AddMinutes(-5));
+                generator.SetNotAfter(now.AddYears(years));
+                generator.SetPublicKey(keys.Public);
+                generator.AddExtension(X509Extensions.SubjectAlternativeName, false,
+                    new GeneralNames((altSubjectName ?? new List<string>()).Select(name => new GeneralName(GeneralName.DnsName, name)).ToArray()));
+                generator.AddExtension(X509Extensions.KeyUsage, false, new KeyUsage(KeyUsage.DigitalSignature | KeyUsage.KeyEncipherment));
+                X509Certificate cert = generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", keys.Private, random));
+
+                Pkcs12Store store = new Pkcs12StoreBuilder().Build();
+                store.SetKeyEntry(friendlyName, new AsymmetricKeyEntry(keys.Private), new[] { new X509CertificateEntry(cert) });
+                using (var pfx = new MemoryStream())
+                {
+                    store.Save(pfx, password.ToCharArray(), random);
+                    trace = $"Certificate {commonName} created.";
+                    return pfx.ToArray();
                 }
             }
             catch (Exception e)

@@ -42,6 +42,7 @@ internal class AzureCli
             stdError = reader.ReadToEnd();
         }
 
-        return (false, stdOutput, stdError);
+        process.WaitForExit();
+        return (process.ExitCode == 0, stdOutput, stdError);
     }
 }

@@ -58,9 +58,9 @@ namespace AdminCustomInstall.IISHelpers
             string appPoolName = siteInfo.SiteName;
            
 
-            // The boolean result is not read here, so an invalid name or missing path does not
-            // stop the steps below.
-            ValidateSiteNameAndPath(siteInfo);
+            // An invalid name or missing path stops this site before anything is changed.
+            if (!ValidateSiteNameAndPath(siteInfo))
+                return false;
 
             //Remove site and app pool if exists
             if (serverManager.Sites[siteInfo.SiteName] != null)
