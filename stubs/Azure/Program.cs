@@ -149,7 +149,8 @@ async Task RunProxy()
     }
 }
 
-// The CA is made once and kept in the folder (its certificate as ca.crt, for cert-sync); the
+// The CA is made once and kept in the folder (its certificate as ca.crt, for cert-sync, under a
+// name of its own, as cert-sync files it by name); the
 // server certificate it signs names the vault and login hosts.
 static X509Certificate2 ServerCertificate(string caDir)
 {
@@ -160,7 +161,7 @@ static X509Certificate2 ServerCertificate(string caDir)
     else
     {
         using RSA caKey = RSA.Create(2048);
-        var caRequest = new CertificateRequest("CN=Azure stand-in CA", caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var caRequest = new CertificateRequest($"CN=Azure stand-in CA {Convert.ToHexString(RandomNumberGenerator.GetBytes(4))}", caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         caRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
         caRequest.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
         caRequest.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(caRequest.PublicKey, false));
