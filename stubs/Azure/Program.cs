@@ -150,8 +150,8 @@ async Task RunProxy()
 }
 
 // The CA is made once and kept in the folder (its certificate as ca.crt, for cert-sync, under a
-// name of its own, as cert-sync files it by name); the
-// server certificate it signs names the vault and login hosts.
+// name of its own, as cert-sync files it by name); the server certificate it signs names the
+// vault and login hosts.
 static X509Certificate2 ServerCertificate(string caDir)
 {
     string caPfx = Path.Combine(caDir, "ca.pfx");
