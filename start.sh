@@ -6,10 +6,7 @@
 #   bash start.sh import-users                     the example that opens the import-users dialog
 set -euo pipefail
 source "$(dirname "$0")/stubs/services.sh"
-install_packages
-build
-trap stop_services EXIT
-start_services
+prepare
 
 display=()
 [ -n "${DISPLAY:-}" ] || display=(xvfb-run -a)

@@ -3,8 +3,5 @@
 # virtual display, and stops what it started. Fails when a test fails.
 set -euo pipefail
 source "$(dirname "$0")/stubs/services.sh"
-install_packages
-build
-trap stop_services EXIT
-start_services
+prepare
 xvfb-run -a dotnet test "$ROOT/AdminCustomInstall.sln" --no-build -nologo

@@ -43,10 +43,15 @@ stop_services() {
     for pid in "${STARTED_PIDS[@]}"; do kill "$pid" 2>/dev/null || true; done
 }
 
+# True when something listens on the local TCP port.
+port_open() {
+    (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null
+}
+
 # Waits until something listens on the TCP port, for at most 30 seconds.
 wait_for_port() {
     for _ in $(seq 60); do
-        (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0
+        port_open "$1" && return 0
         sleep 0.5
     done
     echo "nothing listens on port $1" >&2
@@ -55,7 +60,7 @@ wait_for_port() {
 
 # Starts each stand-in whose port is free; one already running is left as it is.
 start_services() {
-    if ! (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; then
+    if ! port_open 1433; then
         local seeds=()
         for name in "${SQLSERVER_DATABASES[@]}"; do seeds+=(--database "$name"); done
         for name in "${SQLSERVER_LOGINS[@]}"; do seeds+=(--login "$name"); done
@@ -64,7 +69,7 @@ start_services() {
         STARTED_PIDS+=($!)
         wait_for_port 1433
     fi
-    if ! (exec 3<>/dev/tcp/127.0.0.1/40080) 2>/dev/null; then
+    if ! port_open 40080; then
         dotnet "$ROOT/stubs/Azure/bin/Debug/net10.0/Azure.dll" --ca-dir "$RUN_DIR/azure-ca" \
             --metadata "$ROOT/stubs/Azure/instance-metadata.json" --identity-header "$AZURE_IDENTITY_HEADER" \
             --tenant "$AZURE_STANDIN_TENANT_ID" --client-id "$AZURE_STANDIN_CLIENT_ID" \
@@ -72,7 +77,7 @@ start_services() {
         STARTED_PIDS+=($!)
         wait_for_port 40080
     fi
-    if ! (exec 3<>/dev/tcp/127.0.0.1/389) 2>/dev/null; then
+    if ! port_open 389; then
         local ldap="$RUN_DIR/ldap"
         rm -rf "$ldap" && mkdir -p "$ldap/db"
         sed -e "s#@LDAP_DIR@#$ROOT/stubs/ldap#" -e "s#@RUN_DIR@#$ldap#" "$ROOT/stubs/ldap/slapd.conf" >"$ldap/slapd.conf"
@@ -85,4 +90,13 @@ start_services() {
     export AZURE_METADATA_URL=http://127.0.0.1:40080
     export IDENTITY_ENDPOINT=http://127.0.0.1:40080/msi/token IDENTITY_HEADER="$AZURE_IDENTITY_HEADER"
     export HTTPS_PROXY=http://127.0.0.1:43128 NO_PROXY=127.0.0.1,localhost
+}
+
+# What test.sh and start.sh both do first: install, build, start the stand-ins, and stop those
+# they started when the script exits.
+prepare() {
+    install_packages
+    build
+    trap stop_services EXIT
+    start_services
 }
