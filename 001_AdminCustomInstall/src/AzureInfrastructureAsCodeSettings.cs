@@ -170,11 +170,6 @@ namespace AdminCustomInstall
             return Path.Combine(_azureDistributionRootPath, scriptName);
         }
 
-        private string GetShellScriptConfigRootPath(string scriptName)
-        {
-            return Path.Combine(_azureConfigRootPath, scriptName);
-        }
-        
         public bool IsFolderPresent(string folder)
         {
             return Directory.Exists(folder);
