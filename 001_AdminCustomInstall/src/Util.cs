@@ -184,7 +184,7 @@ namespace AdminCustomInstall {
 
                 X509Certificate2 cert = new(pfx, password, X509KeyStorageFlags.Exportable);
 
-                File.WriteAllBytes(path, cert.Export(X509ContentType.Pfx, password));
+                File.WriteAllBytes(path, pfx);
 
                 return true;
 
