@@ -29,7 +29,7 @@ namespace AdminCustomInstall.Tests
         private static string TestConnection(FrmMain main)
         {
             Ui.Find<Button>(main, "buttonTestConnection").PerformClick();
-            return Ui.Find<TextBox>(Ui.Find<Form>(main, "FrmWizardCreateDatabase"), "textBoxMsg").Text;
+            return Ui.Message(Ui.Find<Form>(main, "FrmWizardCreateDatabase"));
         }
 
         private static bool Exists(string sql)

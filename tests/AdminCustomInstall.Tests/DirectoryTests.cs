@@ -30,8 +30,6 @@ namespace AdminCustomInstall.Tests
             return list.Items.Cast<object>().Select(list.GetItemText).ToArray();
         }
 
-        private static string Message(Form dialog) => Ui.Find<TextBox>(dialog, "textBoxMsg").Text;
-
         private static string[] AccountNames(Form dialog) =>
             Listed(dialog).Select(entry => entry.Split(new[] { "SamAccountName=" }, 2, System.StringSplitOptions.None)[1].Substring(0, 6)).ToArray();
 
@@ -42,7 +40,7 @@ namespace AdminCustomInstall.Tests
 
             ActiveDirectoryHelper.GetAdGroups("", "", out string failure);
             Assert.NotEmpty(failure);
-            Assert.Equal(failure, Message(dialog));
+            Assert.Equal(failure, Ui.Message(dialog));
             Assert.Empty(Ui.Find<ComboBox>(dialog, "comboBoxGroups").Items);
             Assert.True(Ui.Find<Button>(dialog, "buttonPreviewUsers").Enabled);
         }
@@ -66,7 +64,7 @@ namespace AdminCustomInstall.Tests
 
             filter.SelectedItem = "All Domain Users";
             Assert.Equal(new[] { "asmith", "bbrown" }, AccountNames(dialog));
-            Assert.Equal("Connection successful. There are 2 users in that domain.", Message(dialog));
+            Assert.Equal("Connection successful. There are 2 users in that domain.", Ui.Message(dialog));
             string alice = Listed(dialog)[0];
             foreach (string part in new[] { "SamAccountName=asmith", "GivenName=Alice", "Email=alice@example.local", "Mobile=+15550100", "SurName=Smith" })
                 Assert.Contains(part, alice);
@@ -79,7 +77,7 @@ namespace AdminCustomInstall.Tests
             Ui.Find<ComboBox>(dialog, "comboBoxGroups").Text = "CN=Sales,OU=Groups,DC=example,DC=local";
             Ui.Find<Button>(dialog, "buttonPreviewUsers").PerformClick();
             Assert.Equal(new[] { "cjones" }, AccountNames(dialog));
-            Assert.Equal("Connection successful. There are 1 users in that domain.", Message(dialog));
+            Assert.Equal("Connection successful. There are 1 users in that domain.", Ui.Message(dialog));
         }
 
         [Fact]
@@ -110,7 +108,7 @@ namespace AdminCustomInstall.Tests
             Ui.Find<TextBox>(dialog, "textBoxADEndpoint").Text = Silent;
             Ui.Find<Button>(dialog, "buttonPreviewUsers").PerformClick();
 
-            Assert.StartsWith("Connection FAILED. ERROR = ", Message(dialog));
+            Assert.StartsWith("Connection FAILED. ERROR = ", Ui.Message(dialog));
             Assert.Empty(Listed(dialog));
         }
 

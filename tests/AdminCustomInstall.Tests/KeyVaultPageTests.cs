@@ -23,17 +23,15 @@ namespace AdminCustomInstall.Tests
             control.GetType().GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
         }
 
-        private static string Message(Form page) => Ui.Find<TextBox>(page, "textBoxMsg").Text;
-
         [Fact]
         public void ThePageSaysWhetherTheInstallIsInAzure()
         {
             using (var main = DatabasePageTests.OpenWizard())
-                Assert.EndsWith("We are detecting that you are  in an Azure environment. ", Message(OpenKeyVaultPage(main)));
+                Assert.EndsWith("We are detecting that you are  in an Azure environment. ", Ui.Message(OpenKeyVaultPage(main)));
 
             using (new AzureTests.EnvironmentVariable("AZURE_METADATA_URL", "http://127.0.0.1:9"))
             using (var main = DatabasePageTests.OpenWizard())
-                Assert.EndsWith("We are detecting that you are NOT in an Azure environment. ", Message(OpenKeyVaultPage(main)));
+                Assert.EndsWith("We are detecting that you are NOT in an Azure environment. ", Ui.Message(OpenKeyVaultPage(main)));
         }
 
         [Fact]
@@ -47,20 +45,20 @@ namespace AdminCustomInstall.Tests
             Assert.True(new Control[] { mfa, api, Ui.Find<Button>(page, "buttonTestMfaKeyVault"), Ui.Find<Button>(page, "buttonTestApiKeyVault") }.All(c => c.Enabled));
 
             mfa.Text = "https://mfa-kv.vault.azure.net/";
-            Assert.Equal("Connection to the MFA key vault is good", Message(page));
+            Assert.Equal("Connection to the MFA key vault is good", Ui.Message(page));
             mfa.Text = "mfa-kv";
-            Assert.Equal("Invalid URI: The format of the URI could not be determined.", Message(page));
+            Assert.Equal("Invalid URI: The format of the URI could not be determined.", Ui.Message(page));
             Ui.Find<Button>(page, "buttonTestMfaKeyVault").PerformClick();
-            Assert.Equal("Invalid URI: The format of the URI could not be determined.", Message(page));
+            Assert.Equal("Invalid URI: The format of the URI could not be determined.", Ui.Message(page));
             mfa.Text = "https://mfa-kv.vault.usgovcloudapi.net/";
             Ui.Find<Button>(page, "buttonTestMfaKeyVault").PerformClick();
-            Assert.Equal("Connection to the MFA key vault is good", Message(page));
+            Assert.Equal("Connection to the MFA key vault is good", Ui.Message(page));
             api.Text = "https://api-kv.example.com/";
             Ui.Find<Button>(page, "buttonTestApiKeyVault").PerformClick();
-            Assert.StartsWith("Azure authority host is not set.", Message(page));
+            Assert.StartsWith("Azure authority host is not set.", Ui.Message(page));
             api.Text = "https://api-kv.vault.azure.net/";
             Ui.Find<Button>(page, "buttonTestApiKeyVault").PerformClick();
-            Assert.Equal("Connection to the API key vault is good", Message(page));
+            Assert.Equal("Connection to the API key vault is good", Ui.Message(page));
         }
 
         [Fact]
@@ -71,7 +69,7 @@ namespace AdminCustomInstall.Tests
             Click(Ui.Find<CheckBox>(page, "checkBoxUseAzureKeyVault"));
             Ui.Find<TextBox>(page, "textBoxMfaKeyVaultUri").Text = "https://mfa-kv.vault.azure.net/";
             ((Button)main.NavigateFinish).PerformClick();
-            Assert.Equal("Please enter Api Server Key Vault Uri.", Message(page));
+            Assert.Equal("Please enter Api Server Key Vault Uri.", Ui.Message(page));
             Assert.Null(main.Settings);
 
             Ui.Find<TextBox>(page, "textBoxApiKeyVaultUri").Text = "https://api-kv.vault.azure.net/";
@@ -96,13 +94,13 @@ namespace AdminCustomInstall.Tests
                 Clipboard.Clear();
                 Ui.Find<Button>(page, "buttonCopyKeyVaultHelpLink" + suffix).PerformClick();
                 Assert.Equal(link.Text, Clipboard.GetText());
-                Assert.Equal("Link has been copied to the clipboard.", Message(page));
+                Assert.Equal("Link has been copied to the clipboard.", Ui.Message(page));
 
                 // Mono 6.8 finds xdg-open for an address but never runs it, so here the page
                 // reports the error for the link's own address.
                 typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
-                Assert.StartsWith($"Error opening web page: {link.Text}. ", Message(page));
+                Assert.StartsWith($"Error opening web page: {link.Text}. ", Ui.Message(page));
             }
 
             var textBox = new TextBox();

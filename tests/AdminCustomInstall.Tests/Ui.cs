@@ -16,6 +16,11 @@ namespace AdminCustomInstall.Tests
         }
 
         /// <summary>
+        /// The text of the form's message box, textBoxMsg.
+        /// </summary>
+        public static string Message(Control form) => Find<TextBox>(form, "textBoxMsg").Text;
+
+        /// <summary>
         /// Presses the button with this text on the next message box that opens, and returns a
         /// function that gives the box's text once it has been answered.
         /// </summary>
