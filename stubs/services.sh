@@ -18,8 +18,9 @@ install_packages() {
     fi
 }
 
+# The build reports on stderr, so standard output holds only what the program prints.
 build() {
-    dotnet build "$ROOT/AdminCustomInstall.sln" -nologo -v q
+    dotnet build "$ROOT/AdminCustomInstall.sln" -nologo -v q >&2
 }
 
 export MONO_IOMAP=all

@@ -53,6 +53,10 @@ namespace AdminCustomInstall.Tests
             var groups = Ui.Find<ComboBox>(dialog, "comboBoxGroups");
             Assert.Equal(new object[] { "Backup Operators", "Administrators", "Sales" }, groups.Items.Cast<object>());
             Assert.Equal("Administrators", groups.SelectedItem);
+            Assert.Equal(new[] { "asmith" }, AccountNames(dialog));
+
+            groups.SelectedItem = "Sales";
+            Assert.Equal(new[] { "cjones" }, AccountNames(dialog));
         }
 
         [Fact]

@@ -43,10 +43,12 @@ namespace AdminCustomInstall.Forms
         protected DataTable Dt = new DataTable();
         protected string FilterAdAllUsers = "(&(objectCategory=person)(objectClass=user))";
         /// <summary>
-        /// {0} is filled by BuildFilter with the escaped group text.
+        /// {0} is filled by BuildFilter with the escaped distinguished name of a listed group, or
+        /// else with the escaped group text as typed.
         /// </summary>
         protected string FilterAdUsersByGroup = "(&(objectClass=User)(memberOf={0}))";
         protected string FilterAdDomainUsers = "(&(objectCategory=person)(objectClass=user)(primaryGroupID=513))";
+        private readonly Dictionary<string, string> groupDistinguishedNames = new Dictionary<string, string>();
 
 
         public FrmImportUsersFromActiveDirectory()
@@ -71,7 +73,13 @@ namespace AdminCustomInstall.Forms
             else if (comboBoxFilter.Text.Equals(AllDomainUsers))
                 theFilter = FilterAdDomainUsers;
             else 
-                theFilter = string.Format(FilterAdUsersByGroup, EscapeLdapFilterValue(comboBoxGroups.Text));
+            {
+                // memberOf holds distinguished names, so a listed common name is looked up.
+                string group;
+                if (!groupDistinguishedNames.TryGetValue(comboBoxGroups.Text, out group))
+                    group = comboBoxGroups.Text;
+                theFilter = string.Format(FilterAdUsersByGroup, EscapeLdapFilterValue(group));
+            }
 
             return theFilter;
         }
@@ -197,6 +205,7 @@ namespace AdminCustomInstall.Forms
                 // combo.
                 if(!groupCommonName.Equals("Domain Users"))
                 {
+                    groupDistinguishedNames[groupCommonName] = name;
                     if (groupCommonName.Equals("Administrators") && allDomainUsersItemIndex == 0)
                     {
                         allDomainUsersItemIndex = comboBoxGroups.Items.Add(groupCommonName);
