@@ -94,8 +94,8 @@ namespace AdminCustomInstall.Tests
         [Fact]
         public void AzureCliCommandsRunThroughTheShell()
         {
-            Assert.Equal((true, "out\n", "err\n"), AzureCli.RunAzCliCommand("echo out; echo err >&2"));
-            Assert.Equal((false, "", ""), AzureCli.RunAzCliCommand("exit 3"));
+            Assert.Equal((true, "two words|x|", ""), AzureCli.RunAzCliCommand("printf \"%s|\" \"two words\" x"));
+            Assert.Equal((false, "0ut\n", "bad\n"), AzureCli.RunAzCliCommand("echo out | tr o 0 ; echo bad >&2 ; exit 3"));
         }
 
         [Fact]
