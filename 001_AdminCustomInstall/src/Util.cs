@@ -521,6 +521,12 @@ namespace AdminCustomInstall {
                 if (ex.Response is HttpWebResponse response) {
                     statusCode = response.StatusCode;
                 }
+                ex.Response?.Close();
+                error = ex.Message;
+                return false;
+            }
+            catch (UriFormatException ex) {
+                // A malformed or relative address is reported like any other failure.
                 error = ex.Message;
                 return false;
             }

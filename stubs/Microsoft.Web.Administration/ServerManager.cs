@@ -24,6 +24,7 @@ namespace Microsoft.Web.Administration
         private readonly string _path = Environment.GetEnvironmentVariable("IIS_APPHOST_CONFIG")
             ?? Path.Combine(Environment.SystemDirectory, "inetsrv", "config", "applicationHost.config");
         private readonly XDocument _document;
+        private bool _committed;
 
         public ServerManager()
         {
@@ -31,14 +32,23 @@ namespace Microsoft.Web.Administration
             XElement host = ConfigurationElement.Child(_document.Root, "system.applicationHost");
             ApplicationPools = new ApplicationPoolCollection(ConfigurationElement.Child(host, "applicationPools"));
             Sites = new SiteCollection(ConfigurationElement.Child(host, "sites"));
+            _document.Changing += (sender, e) =>
+            {
+                if (_committed)
+                    throw new InvalidOperationException("The configuration object is read only, because it has been committed by a call to ServerManager.CommitChanges().");
+            };
         }
 
         public ApplicationPoolCollection ApplicationPools { get; }
         public SiteCollection Sites { get; }
 
+        /// <summary>
+        /// Writes the file; as in IIS, this ServerManager then refuses further changes.
+        /// </summary>
         public void CommitChanges()
         {
             _document.Save(_path);
+            _committed = true;
         }
     }
 

@@ -96,6 +96,10 @@ namespace AdminCustomInstall.Tests
         {
             Assert.Equal((true, "two words|x|", ""), AzureCli.RunAzCliCommand("printf \"%s|\" \"two words\" x"));
             Assert.Equal((false, "0ut\n", "bad\n"), AzureCli.RunAzCliCommand("echo out | tr o 0 ; echo bad >&2 ; exit 3"));
+            // More error text than a pipe holds, written before the output closes.
+            var flood = Task.Run(() => AzureCli.RunAzCliCommand("head -c 100000 /dev/zero >&2 ; echo done"));
+            Assert.True(flood.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal((true, "done\n", 100000), (flood.Result.result, flood.Result.stdOutput, flood.Result.stdError.Length));
         }
 
         [Fact]
@@ -108,7 +112,8 @@ namespace AdminCustomInstall.Tests
             File.WriteAllText(Path.Combine(folder, "app.config"), "<configuration><appSettings/></configuration>");
 
             new ConfigurationFileParser(folder);
-            Assert.Throws<NullReferenceException>(() => new ConfigurationFileParser(folder, ConfigurationFileParser.ConfigFileType.App));
+            // app.config has no server address.
+            new ConfigurationFileParser(folder, ConfigurationFileParser.ConfigFileType.App);
         }
 
         [Fact]
@@ -141,6 +146,8 @@ namespace AdminCustomInstall.Tests
             Assert.Equal((HttpStatusCode.OK, ""), (status, error));
             Assert.False(Util.VerifyUrl($"http://127.0.0.1:{port}/missing", out status, out error));
             Assert.Equal(HttpStatusCode.NotFound, status);
+            Assert.NotEmpty(error);
+            Assert.False(Util.VerifyUrl("not a url", out status, out error));
             Assert.NotEmpty(error);
         }
 

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace AdminCustomInstall.AzureHelpers;
 
@@ -31,7 +32,9 @@ internal class AzureCli
             return (false, stdOutput, stdError);
         }
 
-        // Standard output is read to the end before standard error is read.
+        // Standard error is read beside standard output, so a child that fills the error pipe
+        // before it closes its output does not wait on a reader that never comes.
+        Task<string> errorText = process.StandardError.ReadToEndAsync();
         using (StreamReader reader = process.StandardOutput)
         {
             stdOutput = reader.ReadToEnd();
@@ -39,7 +42,7 @@ internal class AzureCli
 
         using (StreamReader reader = process.StandardError)
         {
-            stdError = reader.ReadToEnd();
+            stdError = errorText.Result;
         }
 
         process.WaitForExit();

@@ -16,12 +16,12 @@ namespace AdminCustomInstall.IISHelpers
         /// <param name="sites">sites to add</param>
         public static bool CreateIisSites(List<IisSiteInfo> sites)
         {
-            // All sites share this one ServerManager, so every change stays pending until the
-            // single CommitChanges below writes them together.
+            // Each site commits its removals and hands back a new ServerManager; the site's
+            // additions stay pending until the next site's commit or the CommitChanges below.
             ServerManager serverManager = new ServerManager();
             foreach (IisSiteInfo siteInfo in sites)
             {
-                CreateIisSite(serverManager, siteInfo);
+                CreateIisSite(ref serverManager, siteInfo);
             }
             // Any exception from CreateIisSite propagates before this point, so the method returns
             // true only after a commit.
@@ -51,7 +51,7 @@ namespace AdminCustomInstall.IISHelpers
         /// <summary>
         /// Create the IIS Web Site
         /// </summary>
-        private static bool CreateIisSite(ServerManager serverManager, IisSiteInfo siteInfo)
+        private static bool CreateIisSite(ref ServerManager serverManager, IisSiteInfo siteInfo)
         {
             // The application pool always takes the site's name, so each site gets its own pool
             // and recreating the site replaces that pool.
@@ -73,8 +73,9 @@ namespace AdminCustomInstall.IISHelpers
                 serverManager.ApplicationPools.Remove(pool);
             }
             // This commit writes the removals before the site and pool are added again under the
-            // same names.
+            // same names. A committed ServerManager is read-only, so a new one takes the additions.
             serverManager.CommitChanges();
+            serverManager = new ServerManager();
 
             //Create new Web site
             Site newSite = serverManager.Sites.Add(siteInfo.SiteName, CreateBindingProtocolInfo(siteInfo.PrimaryBinding.https),

@@ -41,9 +41,9 @@ namespace AdminCustomInstall.dotNetConfigurationParser
             var db = SurePassConfiguration.GetAppSetting("Connection.ConnectionType");
 
             var appSecrets = config.Sections["appSecrets"];
-            // Settings[...] returns null when the key is absent, so reading Value then throws a
-            // NullReferenceException.
-            var url = config.AppSettings.Settings["Authorization.ServerURL"].Value;
+            // Settings[...] returns null when the key or the file is absent, and the address is
+            // then null.
+            var url = config.AppSettings.Settings["Authorization.ServerURL"]?.Value;
 
         }
     }
