@@ -25,12 +25,12 @@ namespace AdminCustomInstall
             // A missing file, invalid JSON or a missing parameters.kvSecrets.value path throws
             // here or below, before anything is written.
             dynamic json = JsonConvert.DeserializeObject(File.ReadAllText(path));
-            // The database values are stored JavaScript-string-encoded, so a password containing a
-            // quote or backslash is saved with escape sequences rather than raw.
-            json.parameters.kvSecrets.value.dbServer = System.Web.HttpUtility.JavaScriptStringEncode(SqlServerEndpoint);
-            json.parameters.kvSecrets.value.dbName = System.Web.HttpUtility.JavaScriptStringEncode(SqlDatabaseName);
-            json.parameters.kvSecrets.value.dbUsername = System.Web.HttpUtility.JavaScriptStringEncode(SqlUser);
-            json.parameters.kvSecrets.value.dbPassword = System.Web.HttpUtility.JavaScriptStringEncode(SqlUserPassword);
+            // The database values are stored as they are; the serializer escapes a quote or
+            // backslash, so the file reads back the same text.
+            json.parameters.kvSecrets.value.dbServer = SqlServerEndpoint;
+            json.parameters.kvSecrets.value.dbName = SqlDatabaseName;
+            json.parameters.kvSecrets.value.dbUsername = SqlUser;
+            json.parameters.kvSecrets.value.dbPassword = SqlUserPassword;
 
             // The cast throws if secretList is absent or not an array, and that happens even for
             // ServicePass and Saml2, which never use the list.
@@ -71,10 +71,9 @@ namespace AdminCustomInstall
                                 case "kv-Connection-Server":
                                     if (token["secretValue"] != null)
                                     {
-                                        // This copies the already-encoded dbServer value set
-                                        // above, so the secret list gets the same escaped text as
-                                        // the top-level field. The same holds for the three
-                                        // entries after it.
+                                        // This copies the dbServer value set above, so the
+                                        // secret list gets the same text as the top-level field.
+                                        // The same holds for the three entries after it.
                                         token["secretValue"] = json.parameters.kvSecrets.value.dbServer;
                                     }
 

@@ -50,21 +50,24 @@ namespace AdminCustomInstall
             else
             {
                 // The deserialized object is a JObject, so the cast lets the admin2 key be removed
-                // by name; an empty second name is what triggers this removal.
+                // by name; an empty second name is what triggers this removal. The lists below
+                // lose their entry only when admin2 was still there, so a second run removes
+                // nothing more.
                 JObject json_admin_user_list = (JObject)data.parameters.admin_data.value.admin_user_list;
-                json_admin_user_list.Remove("admin2");
+                if (json_admin_user_list.Remove("admin2"))
+                {
+                    // Remove the second administrator from Web App
+                    JArray jArray = data.parameters.admin_data.value.app_admin_list;
+                    // Index 1 is the second entry of each list, so the second administrator is
+                    // expected to sit at that position in the app, SCM, key vault and SQL admin lists.
+                    RemovestringArrayItem(data.parameters.admin_data.value.app_admin_list, 1);
 
-                // Remove the second administrator from Web App
-                JArray jArray = data.parameters.admin_data.value.app_admin_list;
-                // Index 1 is the second entry of each list, so the second administrator is
-                // expected to sit at that position in the app, SCM, key vault and SQL admin lists.
-                RemovestringArrayItem(data.parameters.admin_data.value.app_admin_list, 1);
+                    RemovestringArrayItem(data.parameters.admin_data.value.app_scm_admin_list, 1);
 
-                RemovestringArrayItem(data.parameters.admin_data.value.app_scm_admin_list, 1);
+                    RemovestringArrayItem(data.parameters.admin_data.value.kv_admin_list, 1);
 
-                RemovestringArrayItem(data.parameters.admin_data.value.kv_admin_list, 1);
-
-                RemovestringArrayItem(data.parameters.admin_data.value.sql_admin_list, 1);
+                    RemovestringArrayItem(data.parameters.admin_data.value.sql_admin_list, 1);
+                }
             }
 
             // Overwrites the parameter file in place with indented JSON.

@@ -122,6 +122,7 @@ namespace AdminCustomInstall.Tests
 
             settings.AzureAdminDisplayName2 = "";
             settings.SetAzureAdminWhitelistValues();
+            Assert.True(settings.SetAzureAdminWhitelistValues());
             admins = Read("bicep", "params", "prod", "mfa-admin-data.jsonc")["parameters"]["admin_data"]["value"];
             Assert.Null(admins["admin_user_list"]["admin2"]);
             foreach (string list in new[] { "app_admin_list", "app_scm_admin_list", "kv_admin_list", "sql_admin_list" })
