@@ -28,9 +28,9 @@ export PATH="$ROOT/stubs/bin:$PATH"
 # The instance-metadata service: nothing answers on this port until the Azure stand-in starts.
 export AZURE_METADATA_URL=http://127.0.0.1:9
 
-# The SQL Server stand-in's admin login, and the database and login it starts with (the tests drop them).
+# The SQL Server stand-in's admin login, and the databases and login it starts with (the tests drop them).
 export SQLSERVER_ADMIN=sa SQLSERVER_ADMIN_PASSWORD='Adm1n!Stand-in'
-SQLSERVER_DATABASES=("Sales']DB")
+SQLSERVER_DATABASES=("Sales']DB" "Archive")
 SQLSERVER_LOGINS=("Sp'User]1")
 
 # The Azure stand-in's service principal and managed-identity header.

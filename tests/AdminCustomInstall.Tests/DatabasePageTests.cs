@@ -133,6 +133,14 @@ namespace AdminCustomInstall.Tests
             ((Button)main.NavigateNext).PerformClick();
             Assert.Equal("Azure Key Vault", main.Text);
             Assert.False(Exists(findDatabase) || Exists(findLogin));
+
+            // Only the database exists: the login is left alone and nothing fails.
+            using var other = OpenWizard();
+            Ui.Find<TextBox>(other, "textBoxNewDatabaseName").Text = "Archive";
+            Ui.AnswerMessageBox("Yes");
+            ((Button)other.NavigateNext).PerformClick();
+            Assert.Equal("Azure Key Vault", other.Text);
+            Assert.DoesNotContain("Error", Ui.Message(Ui.Find<Form>(other, "FrmWizardCreateDatabase")));
         }
 
         [Fact]

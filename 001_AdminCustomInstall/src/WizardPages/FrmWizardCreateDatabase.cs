@@ -135,9 +135,10 @@ namespace AdminCustomInstall.WizardPages
                 return false;
             }
 
+            Connection conn = null;
             try
             {
-                Connection conn = GetAdminConnection();
+                conn = GetAdminConnection();
                 if (conn == null)
                 {
                     Util.SetMessageBoxSuccess(textBoxMsg, $"Error testing connection to server {textBoxNewDatabaseName.Text} Authentication method={MasterDatabaseAuthType}. Error=Connection not provided");
@@ -179,12 +180,15 @@ namespace AdminCustomInstall.WizardPages
                         }
 
                         // The database is dropped first, and a failed drop stops here so the login
-                        // is left in place.
+                        // is left in place. The login is dropped only when it exists, and a failed
+                        // drop keeps the user on the page.
                         if (databaseExists)
                             if (!DropDatabase(conn)) 
                                 return false;
 
-                        DropLoginUser(conn);
+                        if (loginExists)
+                            if (!DropLoginUser(conn))
+                                return false;
 
                     }
                 }
@@ -195,6 +199,12 @@ namespace AdminCustomInstall.WizardPages
                 // Any failure forces a new test on the next attempt.
                 _connection = false;
                 Util.SetMessageBoxError(textBoxMsg, "Connection FAILED. Error=" + e1.Message + ". I cannot connect to " + comboBoxSqlServer.Text + ". Please verify your account is permitted access to the server, your account credentials are valid, and your firewall is not preventing access.");
+            }
+            finally
+            {
+                // The lookups and drops turn the wait cursor on; the connection is used only here.
+                this.UseWaitCursor = false;
+                conn?.CloseConnection();
             }
 
             return _connection;
@@ -290,7 +300,10 @@ namespace AdminCustomInstall.WizardPages
             {
                 e.Cancel = false;
             }
-            e.Cancel = true;
+            else
+            {
+                e.Cancel = true;
+            }
         }
 
         /// <summary>
