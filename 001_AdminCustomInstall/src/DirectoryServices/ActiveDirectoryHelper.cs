@@ -28,7 +28,7 @@ namespace AdminCustomInstall.DirectoryServices
             {
                 // Secure authentication binds with the current Windows identity, so the caller's
                 // account needs read access to the directory.
-                DirectoryEntry ldapConnection = new DirectoryEntry("LDAP://" + domain)
+                using DirectoryEntry ldapConnection = new DirectoryEntry("LDAP://" + domain)
                 {
                     AuthenticationType = AuthenticationTypes.Secure
                 };
@@ -36,14 +36,15 @@ namespace AdminCustomInstall.DirectoryServices
                 if (filter.IsNullOrEmpty() == false)
                     lpAdSearchFilter = filter;
 
-                DirectorySearcher search = new DirectorySearcher(ldapConnection)
+                using DirectorySearcher search = new DirectorySearcher(ldapConnection)
                 {
                     Filter = lpAdSearchFilter,
                     PropertiesToLoad = { "distinguishedName" },
                     SearchScope = SearchScope.Subtree
                 };
                 
-                foreach (SearchResult result in search.FindAll())
+                using SearchResultCollection found = search.FindAll();
+                foreach (SearchResult result in found)
                 {
                     ResultPropertyCollection fields = result.Properties;
                     if (fields.PropertyNames != null)

@@ -108,7 +108,7 @@ namespace AdminCustomInstall.Forms
             string results;
             checkedListBoxImportUsers.DataSource = null;
             checkedListBoxImportUsers.Items.Clear();
-            SearchResultCollection adUsers = ActiveDirectoryHelper.GetAdUsers(textBoxADEndpoint.Text, BuildFilter(), out results);
+            using SearchResultCollection adUsers = ActiveDirectoryHelper.GetAdUsers(textBoxADEndpoint.Text, BuildFilter(), out results);
             textBoxMsg.Text = results;
 
             if (adUsers == null)
