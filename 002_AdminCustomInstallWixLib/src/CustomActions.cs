@@ -8,8 +8,7 @@ namespace AdminCustomInstallWixLib
     public class CustomActions
     {
         /// <summary>
-        /// Nothing here ever resets this event, so once it is set, later waits in the same process
-        /// return at once.
+        /// Reset as each action starts, so its wait lasts until its own worker has finished.
         /// </summary>
         private static readonly ManualResetEvent Done = new ManualResetEvent(initialState: false);
         private static ActionResult _caResult;
@@ -24,6 +23,7 @@ namespace AdminCustomInstallWixLib
         public static ActionResult Install(Session session)
         {
             _session = session;
+            Done.Reset();
             _worker = new Thread( InstallWorkerThread );
 
             // Windows Forms dialogs need a single-threaded apartment, so the worker thread is set
@@ -41,6 +41,7 @@ namespace AdminCustomInstallWixLib
         public static ActionResult Remove(Session session)
         {
             _session = session;
+            Done.Reset();
             _worker = new Thread( RemoveWorkerThread );
 
             _worker.SetApartmentState(ApartmentState.STA);
@@ -106,6 +107,7 @@ namespace AdminCustomInstallWixLib
                 _session.Log("Custom Action::Remove() iis login=" + rootPath);
                 _session.Log("Custom Action::Remove() cert=" + rootPath);
 
+                _caResult = ActionResult.Success;
                 _session.Log("Custom Action::RemoveWorkerThread() done");
             }
             catch (Exception e)
